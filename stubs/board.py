@@ -9,7 +9,7 @@ output = sys.argv[1]
 port = sys.argv[2] if len(sys.argv) > 2 else '/dev/ttyACM0'
 master, slave = os.openpty()
 tty.setraw(master)
-if os.path.lexists(port):
+if os.path.islink(port):
     os.remove(port)
 os.symlink(os.ttyname(slave), port)
 print('board on', port, flush=True)
