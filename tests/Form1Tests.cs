@@ -160,7 +160,7 @@ namespace RaUsbUpdate.Tests
                 Assert.Equal("等待更新", Field<Label>(form, "labelUpdate").Text);
             });
         }
-    
+
         [Fact]
         public void OpenAndClosePortAndFailOnBadName()
         {
