@@ -55,7 +55,7 @@ namespace RaUsbUpdate
             string its_name = "";
             portnames = SerialPort.GetPortNames();
             comboBoxPort.Items.Clear();
-            if (portnames == null)
+            if (portnames == null || portnames.Length == 0)
             {
                 MessageBox.Show("本机没有串口！", "Error");
 
@@ -65,7 +65,7 @@ namespace RaUsbUpdate
                 foreach (string portname in SerialPort.GetPortNames())
                 {
                     comboBoxPort.Items.Add(portname);
-                    // The first port found is preselected; with no ports the box stays empty.
+                    // The first port found is preselected.
                     if (its_name == "")
                     {
                         its_name = portname;
@@ -78,6 +78,20 @@ namespace RaUsbUpdate
         }
         private void SerialReceived(object sender, SerialDataReceivedEventArgs e)
         {
+            // The event comes on a worker thread. After a short wait, so that a request that arrives in
+            // pieces is read whole, the handler runs again on the UI thread, which owns the controls and
+            // may close the port.
+            if (InvokeRequired)
+            {
+                Thread.Sleep(10);
+                BeginInvoke(new SerialDataReceivedEventHandler(SerialReceived), sender, e);
+                return;
+            }
+            // A call queued before the port closed, or whose bytes an earlier call read, has nothing to do.
+            if (!serialPort1.IsOpen || serialPort1.BytesToRead == 0)
+            {
+                return;
+            }
             byte[] Fromprot2 = new byte[10];
 
             int n = serialPort1.BytesToRead; //先记录下来，避免某种原因，人为的原因，操作几次之间时间长，缓存不一致    	  
@@ -85,13 +99,15 @@ namespace RaUsbUpdate
             // for the next event.
             n = Math.Min(n, Fromprot2.Length);
             serialPort1.Read(Fromprot2, 0, n);//读取缓冲区数据 
-            string r = Encoding.UTF8.GetString(Fromprot2);
+            string r = Encoding.UTF8.GetString(Fromprot2, 0, n);
             int data_receive = 0;
             Console.WriteLine("Serial Rec:" + r);
             if(start_update_flag==true)
             {                
-                int.TryParse(r, out data_receive);
-                if (data_receive < 0)
+                // Requests that waited together are repeats of the one the board waits on, so the last is
+                // answered. Text without a number is ignored.
+                string[] requests = r.Split(new char[] { '\r', '\n', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (requests.Length == 0 || !int.TryParse(requests[requests.Length - 1], out data_receive) || data_receive < 0)
                 {
                     return;
                 }

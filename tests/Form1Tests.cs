@@ -75,8 +75,8 @@ namespace RaUsbUpdate.Tests
             return path;
         }
 
-        // The board's side of a pseudo-terminal: Ask writes a request, raises DataReceived as the runtime would,
-        // and returns what comes back.
+        // The board's side of a pseudo-terminal: Ask writes a request in the pieces given, after each one raises
+        // DataReceived from a worker thread as the runtime does, and returns what comes back.
         class Board
         {
             [DllImport("libc")] static extern int posix_openpt(int flags);
@@ -98,19 +98,40 @@ namespace RaUsbUpdate.Tests
 
             public void Send(string request) => write(master, Encoding.ASCII.GetBytes(request), (IntPtr)request.Length);
 
-            public string Ask(Form1 form, string request)
+            public string Ask(Form1 form, params string[] pieces)
             {
                 var port = Field<SerialPort>(form, "serialPort1");
-                Send(request);
-                for (int i = 0; i < 100 && port.BytesToRead == 0; i++)
-                    System.Threading.Thread.Sleep(10);
-                var args = typeof(SerialDataReceivedEventArgs).GetConstructors(Hidden)[0].Invoke(new object[] { SerialData.Chars });
-                typeof(SerialPort).GetMethod("OnDataReceived", Hidden, null, new[] { args.GetType() }, null).Invoke(port, new[] { args });
+                foreach (string piece in pieces)
+                {
+                    Send(piece);
+                    for (int i = 0; i < 100 && port.BytesToRead == 0; i++)
+                        System.Threading.Thread.Sleep(10);
+                    Exception failure = null;
+                    var worker = new System.Threading.Thread(() =>
+                    {
+                        try
+                        {
+                            var args = typeof(SerialDataReceivedEventArgs).GetConstructors(Hidden)[0].Invoke(new object[] { SerialData.Chars });
+                            typeof(SerialPort).GetMethod("OnDataReceived", Hidden, null, new[] { args.GetType() }, null).Invoke(port, new[] { args });
+                        }
+                        catch (Exception x) { failure = x; }
+                    });
+                    worker.Start();
+                    worker.Join();
+                    if (failure != null) throw new Exception("DataReceived failed", failure);
+                }
                 string reply = "";
                 var buffer = new byte[256];
                 int n;
-                while (!reply.EndsWith("\r\n") && poll(new[] { master, 1 }, 1, 300) > 0 && (n = read(master, buffer, (IntPtr)buffer.Length)) > 0)
-                    reply += Encoding.ASCII.GetString(buffer, 0, n);
+                for (var quiet = System.Diagnostics.Stopwatch.StartNew(); quiet.ElapsedMilliseconds < 200;)
+                {
+                    Application.DoEvents();
+                    if (poll(new[] { master, 1 }, 1, 10) > 0 && (n = read(master, buffer, (IntPtr)buffer.Length)) > 0)
+                    {
+                        reply += Encoding.ASCII.GetString(buffer, 0, n);
+                        quiet.Restart();
+                    }
+                }
                 return reply;
             }
         }
@@ -193,6 +214,7 @@ namespace RaUsbUpdate.Tests
         {
             var board = new Board();
             fileToOpen = WriteFirmware();
+            Control.CheckForIllegalCrossThreadCalls = true; // as under a debugger: controls touched off their thread throw
             Run(form =>
             {
                 var status = Field<Label>(form, "labelUpdate");
@@ -207,9 +229,10 @@ namespace RaUsbUpdate.Tests
                 Assert.Equal(File.ReadAllLines(fileToOpen)[1] + "\r\n", board.Ask(form, "1"));
                 Assert.Equal(1, Field<ProgressBar>(form, "progressBarUpdate").Value);
                 Assert.Equal("", board.Ask(form, "-1"));
+                Assert.Equal(File.ReadAllLines(fileToOpen)[2] + "\r\n", board.Ask(form, "2\r\n", "2\r\n"));
                 Assert.Empty(messages);
 
-                Assert.Equal("END\r\n", board.Ask(form, "3"));
+                Assert.Equal("END\r\n", board.Ask(form, "1", "0"));
                 Assert.Equal("更新完成", status.Text);
                 Assert.False(start.Enabled);
                 Assert.Equal(new[] { "升级成功！" }, messages);
