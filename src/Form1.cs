@@ -52,7 +52,7 @@ namespace RaUsbUpdate
         public void InitializePorts()
         {
             string[] portnames;
-            string its_name = "";
+            string first_portname = "";
             portnames = SerialPort.GetPortNames();
             comboBoxPort.Items.Clear();
             if (portnames == null || portnames.Length == 0)
@@ -66,13 +66,13 @@ namespace RaUsbUpdate
                 {
                     comboBoxPort.Items.Add(portname);
                     // The first port found is preselected.
-                    if (its_name == "")
+                    if (first_portname == "")
                     {
-                        its_name = portname;
+                        first_portname = portname;
                     }
 
                 }
-                comboBoxPort.Text = its_name;
+                comboBoxPort.Text = first_portname;
             }
 
         }
@@ -92,14 +92,14 @@ namespace RaUsbUpdate
             {
                 return;
             }
-            byte[] Fromprot2 = new byte[10];
+            byte[] receive_bytes = new byte[10];
 
             int n = serialPort1.BytesToRead; //先记录下来，避免某种原因，人为的原因，操作几次之间时间长，缓存不一致    	  
             // At most 10 bytes are read per event; anything beyond that stays in the port buffer
             // for the next event.
-            n = Math.Min(n, Fromprot2.Length);
-            serialPort1.Read(Fromprot2, 0, n);//读取缓冲区数据 
-            string r = Encoding.UTF8.GetString(Fromprot2, 0, n);
+            n = Math.Min(n, receive_bytes.Length);
+            serialPort1.Read(receive_bytes, 0, n);//读取缓冲区数据 
+            string r = Encoding.UTF8.GetString(receive_bytes, 0, n);
             int data_receive = 0;
             Console.WriteLine("Serial Rec:" + r);
             if(start_update_flag==true)
