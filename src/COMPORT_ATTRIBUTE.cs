@@ -4,7 +4,7 @@ namespace RaUsbUpdate
 {
     struct COMPORT_ATTRIBUTE
     {
-        public int bandrate;
+        public int baudrate;
         public int data_bit;
         public StopBits stop_bit;
         public Parity parity_check_bit;

@@ -35,7 +35,7 @@ namespace RaUsbUpdate
         {
             InitializePorts();
             // This is 115200 baud, 8N1. It must match the device's settings.
-            uart_port.bandrate = 115200;
+            uart_port.baudrate = 115200;
             uart_port.data_bit = 8;
             uart_port.stop_bit = StopBits.One;
             uart_port.parity_check_bit = Parity.None;
@@ -206,7 +206,7 @@ namespace RaUsbUpdate
 
             }
             serialPort1.PortName = comboBoxPort.Text;
-            serialPort1.BaudRate = uart_port.bandrate;
+            serialPort1.BaudRate = uart_port.baudrate;
             serialPort1.DataBits = uart_port.data_bit;
             serialPort1.Parity = uart_port.parity_check_bit;
             serialPort1.StopBits = uart_port.stop_bit;
